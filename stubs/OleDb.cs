@@ -90,6 +90,8 @@ namespace System.Data.OleDb
 
     internal SQLiteDataAdapter Inner { get; private set; }
 
+    internal SQLiteCommandBuilder Builder { get; set; }
+
     public int Fill(DataTable dataTable)
     {
       return Inner.Fill(dataTable);
@@ -100,8 +102,16 @@ namespace System.Data.OleDb
       return Inner.Update(dataTable);
     }
 
+    /// <summary>
+    /// Releases the command builder first, since SQLite's cannot be released after its adapter.
+    /// </summary>
     public void Dispose()
     {
+      if (Builder != null)
+      {
+        Builder.Dispose();
+      }
+
       Inner.Dispose();
     }
   }
@@ -111,16 +121,17 @@ namespace System.Data.OleDb
   /// </summary>
   public class OleDbCommandBuilder : IDisposable
   {
-    private readonly SQLiteCommandBuilder _builder;
+    private readonly OleDbDataAdapter _adapter;
 
     public OleDbCommandBuilder(OleDbDataAdapter adapter)
     {
-      _builder = new SQLiteCommandBuilder(adapter.Inner);
+      _adapter = adapter;
+      _adapter.Builder = new SQLiteCommandBuilder(adapter.Inner);
     }
 
     public void Dispose()
     {
-      _builder.Dispose();
+      _adapter.Builder.Dispose();
     }
   }
 }
