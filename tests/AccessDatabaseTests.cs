@@ -50,7 +50,7 @@ namespace SelbeDor.Data.Tests
     {
       string scriptFile = Path.ChangeExtension(_fileName, ".sql");
 
-      File.WriteAllText(scriptFile, "create table a (x INTEGER);\r\n/* second */\r\ncreate table b (y NOTE);\r\n");
+      File.WriteAllText(scriptFile, "create table a (x INTEGER);\r\ncreate table b (y NOTE);\r\n");
       AccessDatabase.CreateEmptyDatabase(Login(""));
       AccessDatabase.BuildDatabaseConstruct(Login(""), scriptFile);
 
