@@ -36,10 +36,7 @@ namespace JetStandIn
 
       try
       {
-        if (ReadPassword(connection) != Field(jet, DatabasePasswordField))
-        {
-          throw new InvalidOperationException("Not a valid password.");
-        }
+        CheckPassword(connection, Field(jet, DatabasePasswordField));
       }
       catch
       {
@@ -81,11 +78,7 @@ namespace JetStandIn
       {
         return Run(connection, ToSqlite(commandText), null);
       }
-      if (ReadPassword(connection) != alter.Groups[2].Value)
-      {
-        throw new InvalidOperationException("Not a valid password.");
-      }
-
+      CheckPassword(connection, alter.Groups[2].Value);
       Run(connection, "UPDATE MSysDatabasePassword SET Password = @password", alter.Groups[1].Value);
 
       return 0;
@@ -114,11 +107,14 @@ namespace JetStandIn
       return connection;
     }
 
-    private static string ReadPassword(SQLiteConnection connection)
+    private static void CheckPassword(SQLiteConnection connection, string password)
     {
       using (var command = new SQLiteCommand("SELECT Password FROM MSysDatabasePassword", connection))
       {
-        return (string)command.ExecuteScalar();
+        if ((string)command.ExecuteScalar() != password)
+        {
+          throw new InvalidOperationException("Not a valid password.");
+        }
       }
     }
 
