@@ -59,6 +59,8 @@ namespace SelbeDor.Data.Tests
         Assert.Equal(new[] { "x" }, database.GetTalbeColumnNames("a"));
         Assert.Equal(new[] { "y" }, database.GetTalbeColumnNames("b"));
       }
+
+      Assert.ThrowsAny<Exception>(() => AccessDatabase.BuildDatabaseConstruct(Login(""), new[] { "create tabel c (z INTEGER);" }));
     }
 
     [Fact]

@@ -42,18 +42,26 @@ namespace SelbeDor.Data.Tests
       Assert.Equal("Provider=" + Jet + ";Data Source=a.mdb;User Id=u;Password=;Jet OLEDB:Database Password=p;", connection.ToString(true));
       Assert.Equal("Provider=SQLOLEDB;User Id=u;Password=p;",
         DatabaseConnectionString.MergeLoginInfoToConnectionString("Provider=SQLOLEDB;", "u", "p", DatabaseType.Sql));
+
+      connection.Password = "p;Data Source=b.mdb";
+
+      Assert.Equal("Provider=" + Jet + ";Data Source=a.mdb;User Id=u;Password=;Jet OLEDB:Database Password=\"p;Data Source=b.mdb\";", connection.ToString(true));
     }
 
     [Fact]
-    public void PhraseNeedsItsSemicolonAndPasswordFindsTheJetDatabasePassword()
+    public void PhraseRunsToTheEndAndPasswordFindsTheJetDatabasePassword()
     {
-      Assert.Equal("", DatabaseConnectionString.GetConnectionStringPhrase("Provider=x;Data Source=a.mdb", "Data Source"));
+      Assert.Equal("/db/a b.mdb", DatabaseConnectionString.GetConnectionStringPhrase("Provider=x;Data Source=/db/a b.mdb", "Data Source"));
 
       var connection = DatabaseConnectionString.Parse("Provider=" + Jet + ";Data Source=a.mdb;");
 
       connection.Password = "p";
 
       Assert.Equal("p", DatabaseConnectionString.Parse(connection.ToString(true)).Password);
+
+      connection.Password = "p;\"q\"";
+
+      Assert.Equal("p;\"q\"", DatabaseConnectionString.Parse(connection.ToString(true)).Password);
     }
 
     [Fact]

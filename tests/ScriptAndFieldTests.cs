@@ -25,13 +25,20 @@ namespace SelbeDor.Data.Tests
         + "    id                   INTEGER         not null," + n
         + "    name                 VARCHAR(20)," + n
         + "constraint pk primary key (id)" + n + ");" + n, builder.Script);
+
+      builder = new AccessProcedureScriptBuilder();
+      builder.CommandName = ProcedureScriptBuilder.CommandBuildOfCreateTable("t");
+      builder.AddParameter("id", AccessProcedureScriptBuilder.TypeOfInt, false);
+
+      Assert.Equal("create table t" + n + "(" + n + "    id                   INTEGER         not null" + n + ");" + n, builder.Script);
     }
 
     [Fact]
     public void BuilderParameterLayoutAndEmptyArgumentsThrow()
     {
       Assert.Equal("    id                   int             not null,", ProcedureScriptBuilder.BuilderParameter("id", "int", false));
-      Assert.Equal("    a_name_longer_than_21_columnstext,", ProcedureScriptBuilder.BuilderParameter("a_name_longer_than_21_columns", "text", true));
+      Assert.Equal("    a_name_longer_than_21_columns text,", ProcedureScriptBuilder.BuilderParameter("a_name_longer_than_21_columns", "text", true));
+      Assert.Equal("    x                    DOUBLE PRECISION not null,", ProcedureScriptBuilder.BuilderParameter("x", "DOUBLE PRECISION", false));
 
       var builder = new ProcedureScriptBuilder();
 

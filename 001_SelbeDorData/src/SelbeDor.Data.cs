@@ -293,14 +293,13 @@ namespace SelbeDor.Data
       // Regular Expression: <fieldName> = value;
       var expression = string.Format(culture,
 
-        @"{0}[ ]*=([ \u4e00-\u9fa5\w\d\.:_\\,\-#]+);", // 匹配：-  :  \
+        @"{0}[ ]*=(""(?:[^""]|"""")*""|[^;]+)", // 匹配：-  :  \
         fieldName);
 
       // The field name goes into the pattern unescaped and unanchored, and the first match in the
       // string wins, so "Password" also matches the tail of "Jet OLEDB:Database Password=...". A
-      // value is only found when a ';' closes it, so a final phrase without one returns "". Values
-      // may hold spaces, CJK characters, word characters and . : _ \ , - #; any other character
-      // stops the match.
+      // value runs up to the next ';' or the end of the string; a value in double quotes runs to
+      // its closing quote and may hold ';'.
       var matche = System.Text.RegularExpressions.Regex.Match(connectionString,
 
         expression,
@@ -317,7 +316,15 @@ namespace SelbeDor.Data
         return matche.Value;
       }
 
-      return matche.Groups[1].Value;
+      string value = matche.Groups[1].Value;
+
+      // A quoted value, as BuildConnectionStringPhrase writes it, is returned without its quotes.
+      if (value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"')
+      {
+        value = value.Substring(1, value.Length - 2).Replace("\"\"", "\"");
+      }
+
+      return value;
     }
 
     /// <summary>
@@ -352,14 +359,19 @@ namespace SelbeDor.Data
         fieldValue = "";
       }
 
-      // When empty values are kept, the result is "name=;". The value is written unquoted, so it
-      // is inserted as given.
+      // When empty values are kept, the result is "name=;". A value holding ';', '=' or a quote is
+      // written in double quotes, each inner double quote doubled, so it stays one value.
       if (fieldValue.Length == 0)
       {
         if (ignoreEmptyValue)
         {
           return "";
         }
+      }
+
+      if (fieldValue.IndexOfAny(new[] { ';', '=', '"', '\'' }) >= 0)
+      {
+        fieldValue = "\"" + fieldValue.Replace("\"", "\"\"") + "\"";
       }
 
       return string.Format(
@@ -497,11 +509,18 @@ namespace SelbeDor.Data
         str.AppendLine();
         str.AppendLine(@"(");
 
-        // Lines come out in the order they were added and exactly as built, including each line's
-        // trailing comma.
+        // Lines come out in the order they were added and exactly as built, but the last line
+        // loses its trailing comma, since ")" follows it.
         foreach (string val in _parameters)
         {
           str.AppendLine(val);
+        }
+
+        int lastComma = str.Length - Environment.NewLine.Length - 1;
+
+        if (_parameters.Count > 0 && str[lastComma] == ',')
+        {
+          str.Remove(lastComma, 1);
         }
 
         str.AppendLine(@");");
@@ -580,8 +599,8 @@ namespace SelbeDor.Data
 
       // The name is left-aligned in 21 columns. A not-null type is padded to 16. For example,
       // ("id","int",false) gives "    id                   int             not null,". A longer
-      // name is not cut, so the columns shift.
-      str.AppendFormat(@"{0,-21}", paramName);
+      // name or type is not cut, so the columns shift, but a space still follows it.
+      str.AppendFormat(@"{0,-20} ", paramName);
 
       if (allowNull)
       {
@@ -589,7 +608,7 @@ namespace SelbeDor.Data
       }
       else
       {
-        str.AppendFormat(@"{0,-16}not null,", paramType);
+        str.AppendFormat(@"{0,-15} not null,", paramType);
       }
 
       return str.ToString();

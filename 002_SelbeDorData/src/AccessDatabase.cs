@@ -70,6 +70,8 @@ namespace SelbeDor.Data
       }
       catch (Exception)
       {
+        // A failed statement stops the build and reaches the caller.
+        throw;
       }
       finally
       {
@@ -325,11 +327,16 @@ namespace SelbeDor.Data
       string commandText = string.Format(culture, format, newPassword, oldPassword);
       object recordsEffected;
 
-      connection.Execute(commandText, out recordsEffected, (int)ADODB.CommandTypeEnum.adCmdText);
-
-
-      connection.Close();
-      connection = null;
+      try
+      {
+        connection.Execute(commandText, out recordsEffected, (int)ADODB.CommandTypeEnum.adCmdText);
+      }
+      finally
+      {
+        // The exclusively opened file is released even when the change fails.
+        connection.Close();
+        connection = null;
+      }
     }
     public static bool Exists(string dbFileName)
     {
