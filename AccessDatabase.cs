@@ -63,9 +63,9 @@ namespace SelbeDor.Data
       {
         foreach (string procedure in procedureCollection)
         {
-          object recordsEffected;
+          object recordsAffected;
 
-          connection.Execute(procedure, out recordsEffected, (int)ADODB.CommandTypeEnum.adCmdText);
+          connection.Execute(procedure, out recordsAffected, (int)ADODB.CommandTypeEnum.adCmdText);
         }
       }
       catch (Exception)
@@ -99,11 +99,11 @@ namespace SelbeDor.Data
 
       reader.Close();
 
-      MatchCollection macthes = Regex.Matches(procedureScript, ProcedurePattern);
-      string[] sqlProcedures = new string[macthes.Count];
+      MatchCollection matches = Regex.Matches(procedureScript, ProcedurePattern);
+      string[] sqlProcedures = new string[matches.Count];
 
       int i = 0;
-      foreach (Match match in macthes)
+      foreach (Match match in matches)
       {
         sqlProcedures[i] = match.Value.Trim();
         i++;
@@ -115,13 +115,13 @@ namespace SelbeDor.Data
     public int ExecuteNonQuery(string cmdLine)
     {
       OleDbCommand cmd = new OleDbCommand(cmdLine, Connection);
-      int rowsEffected;
+      int rowsAffected;
 
-      rowsEffected = cmd.ExecuteNonQuery();
+      rowsAffected = cmd.ExecuteNonQuery();
       cmd.Dispose();
       cmd = null;
 
-      return rowsEffected;
+      return rowsAffected;
     }
 
     public DataTable ExecuteSqlCommand(string cmdLine)
@@ -325,11 +325,11 @@ namespace SelbeDor.Data
       CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
       string format = "ALTER DATABASE PASSWORD [{0}] [{1}] ";
       string commandText = string.Format(culture, format, newPassword, oldPassword);
-      object recordsEffected;
+      object recordsAffected;
 
       try
       {
-        connection.Execute(commandText, out recordsEffected, (int)ADODB.CommandTypeEnum.adCmdText);
+        connection.Execute(commandText, out recordsAffected, (int)ADODB.CommandTypeEnum.adCmdText);
       }
       finally
       {

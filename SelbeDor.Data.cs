@@ -300,23 +300,23 @@ namespace SelbeDor.Data
       // string wins, so "Password" also matches the tail of "Jet OLEDB:Database Password=...". A
       // value runs up to the next ';' or the end of the string; a value in double quotes runs to
       // its closing quote and may hold ';'.
-      var matche = System.Text.RegularExpressions.Regex.Match(connectionString,
+      var match = System.Text.RegularExpressions.Regex.Match(connectionString,
 
         expression,
         System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-      if (!matche.Success)
+      if (!match.Success)
       {
         return "";
       }
 
       // The pattern has exactly one capture group, so Groups.Count is 2 on every successful match.
-      if (matche.Groups.Count != 2)
+      if (match.Groups.Count != 2)
       {
-        return matche.Value;
+        return match.Value;
       }
 
-      string value = matche.Groups[1].Value;
+      string value = match.Groups[1].Value;
 
       // A quoted value, as BuildConnectionStringPhrase writes it, is returned without its quotes.
       if (value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"')
