@@ -129,7 +129,7 @@ namespace SelbeDor.Data
       OleDbDataAdapter dataAdapter = new OleDbDataAdapter(cmdLine, Connection);
       DataTable dataTable = new DataTable();
 
-      dataTable.Locale = System.Globalization.CultureInfo.CurrentCulture;
+      dataTable.Locale = CultureInfo.CurrentCulture;
       dataAdapter.Fill(dataTable);
       dataAdapter.Dispose();
       dataAdapter = null;
@@ -143,14 +143,14 @@ namespace SelbeDor.Data
     /// </summary>
     public void AppendData(string tableName, object[] rowData)
     {
-      CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+      CultureInfo culture = CultureInfo.CurrentCulture;
       string format = "SELECT TOP 1 * FROM {0}";
       string cmdLine = string.Format(culture, format, tableName);
       OleDbDataAdapter dataAdapter = new OleDbDataAdapter(cmdLine, Connection);
       OleDbCommandBuilder builder = new OleDbCommandBuilder(dataAdapter);
       DataTable table = new DataTable();
 
-      table.Locale = System.Globalization.CultureInfo.CurrentCulture;
+      table.Locale = CultureInfo.CurrentCulture;
       dataAdapter.Fill(table);
       table.Rows.Add(rowData);
       dataAdapter.Update(table);
@@ -181,14 +181,14 @@ namespace SelbeDor.Data
         throw new ArgumentNullException("where");
       }
 
-      CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+      CultureInfo culture = CultureInfo.CurrentCulture;
       string format = "SELECT * FROM {0} WHERE {1}";
       string cmdLine = string.Format(culture, format, tableName, where);
       OleDbDataAdapter dataAdapter = new OleDbDataAdapter(cmdLine, Connection);
       OleDbCommandBuilder builder = new OleDbCommandBuilder(dataAdapter);
       DataTable dataTable = new DataTable();
 
-      dataTable.Locale = System.Globalization.CultureInfo.CurrentCulture;
+      dataTable.Locale = CultureInfo.CurrentCulture;
       dataAdapter.Fill(dataTable);
       fieldDataSet.ReplaceDataRows(dataTable.Rows);
       dataAdapter.Update(dataTable);
@@ -225,13 +225,13 @@ namespace SelbeDor.Data
 
     public DataTable GetDataTableFromDatabase(string tableName)
     {
-      CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+      CultureInfo culture = CultureInfo.CurrentCulture;
       string format = "SELECT TOP 1 * FROM {0}";
       string cmdLine = string.Format(culture, format, tableName);
       OleDbDataAdapter dataAdapter = new OleDbDataAdapter(cmdLine, Connection);
       DataTable dataTable = new DataTable(tableName);
 
-      dataTable.Locale = System.Globalization.CultureInfo.CurrentCulture;
+      dataTable.Locale = CultureInfo.CurrentCulture;
       dataAdapter.Fill(dataTable);
       dataAdapter.Dispose();
       dataAdapter = null;
@@ -322,7 +322,7 @@ namespace SelbeDor.Data
       connection.Mode = ADODB.ConnectModeEnum.adModeShareExclusive;
       connection.Open(newConnectionString, "Admin", "", (int)ADODB.ConnectOptionEnum.adConnectUnspecified);
 
-      CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+      CultureInfo culture = CultureInfo.CurrentCulture;
       string format = "ALTER DATABASE PASSWORD [{0}] [{1}] ";
       string commandText = string.Format(culture, format, newPassword, oldPassword);
       object recordsAffected;

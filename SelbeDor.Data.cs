@@ -288,7 +288,7 @@ namespace SelbeDor.Data
       string fieldName)
 
     {
-      var culture = System.Globalization.CultureInfo.CurrentCulture;
+      var culture = CultureInfo.CurrentCulture;
 
       // Regular Expression: <fieldName> = value;
       var expression = string.Format(culture,
@@ -300,10 +300,10 @@ namespace SelbeDor.Data
       // string wins, so "Password" also matches the tail of "Jet OLEDB:Database Password=...". A
       // value runs up to the next ';' or the end of the string; a value in double quotes runs to
       // its closing quote and may hold ';'.
-      var match = System.Text.RegularExpressions.Regex.Match(connectionString,
+      var match = Regex.Match(connectionString,
 
         expression,
-        System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        RegexOptions.IgnoreCase);
 
       if (!match.Success)
       {
@@ -376,7 +376,7 @@ namespace SelbeDor.Data
 
       return string.Format(
 
-        System.Globalization.CultureInfo.CurrentCulture,
+        CultureInfo.CurrentCulture,
         @"{0}={1};",
         fieldName, fieldValue);
     }
@@ -504,7 +504,7 @@ namespace SelbeDor.Data
       {
         // The constructor sets CommandName to "", so it must be set first, for example from
         // CommandBuildOfCreateTable("t"), which gives "create table t".
-        var str = new System.Text.StringBuilder(CommandName);
+        var str = new StringBuilder(CommandName);
 
         str.AppendLine();
         str.AppendLine(@"(");
