@@ -7,7 +7,7 @@ using Xunit;
 namespace SelbeDor.Data.Tests
 {
   /// <summary>
-  /// Jobs 6 to 14: AccessDatabase on a temporary database file.
+  /// AccessDatabase on a temporary database file.
   /// </summary>
   public class AccessDatabaseTests : IDisposable
   {

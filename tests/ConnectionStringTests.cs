@@ -3,7 +3,7 @@ using Xunit;
 namespace SelbeDor.Data.Tests
 {
   /// <summary>
-  /// Jobs 1 to 3 and the rules of DatabaseConnectionString.
+  /// DatabaseConnectionString: building, parsing and adding login info to connection strings.
   /// </summary>
   public class ConnectionStringTests
   {

@@ -5,7 +5,7 @@ using Xunit;
 namespace SelbeDor.Data.Tests
 {
   /// <summary>
-  /// Jobs 4 and 5: the CREATE TABLE script builder and FieldDataDictionary.
+  /// The CREATE TABLE script builder and FieldDataDictionary.
   /// </summary>
   public class ScriptAndFieldTests
   {
