@@ -68,14 +68,10 @@ namespace SelbeDor.Data
           connection.Execute(procedure, out recordsAffected, (int)ADODB.CommandTypeEnum.adCmdText);
         }
       }
-      catch (Exception)
-      {
-        // A failed statement stops the build and reaches the caller.
-        throw;
-      }
       finally
       {
-        // This runs in finally so the file is released even when a statement fails.
+        // A failed statement stops the build and reaches the caller; this runs in finally so the
+        // file is released even then.
         connection.Close();
         connection = null;
       }
